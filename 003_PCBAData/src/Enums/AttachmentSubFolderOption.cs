@@ -1,0 +1,9 @@
+namespace PCBA.Data.Enums
+{
+    public enum AttachmentSubFolderOption
+    {
+        RootFolder,
+        ByPcbaNumber,
+        CustomScript
+    }
+}

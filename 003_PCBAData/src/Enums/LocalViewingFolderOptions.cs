@@ -1,0 +1,8 @@
+namespace PCBA.Data.Enums
+{
+    public enum LocalViewingFolderOptions
+    {
+        CTemp,
+        DTemp
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace PCBA.Data.Interfaces
+{
+    public interface IAppLocalization
+    {
+        Dictionary<string, string> LocalizedValues { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PCBA.Data.Interfaces
+{
+    public interface IHaveAUniqueId
+    {
+        long UniqueId { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PCBA.Data.Interfaces
+{
+    public interface IHaveLegacyPcbNumber
+    {
+        string LegacyPcbNumber { get; }
+    }
+}

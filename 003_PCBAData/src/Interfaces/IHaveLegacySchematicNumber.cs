@@ -1,0 +1,7 @@
+namespace PCBA.Data.Interfaces
+{
+    public interface IHaveLegacySchematicNumber
+    {
+        string LegacySchematicNumber { get; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace PCBA.Data.Interfaces
+{
+    public interface IScript
+    {
+        string Name { get; }
+
+        string Alias { get; }
+
+        string Version { get; }
+    }
+}

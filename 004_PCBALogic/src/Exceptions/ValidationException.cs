@@ -1,0 +1,9 @@
+using System;
+
+namespace PCBA.Logic.Exceptions
+{
+    public class ValidationException : Exception
+    {
+        public ValidationException(string message) : base(message) { }
+    }
+}

@@ -1,0 +1,8 @@
+namespace PCBA.Logic.Interfaces
+{
+    public interface IHandler<T> where T : class
+    {
+        IHandler<T> SetNext(IHandler<T> next);
+        void Handle(T request);
+    }
+}

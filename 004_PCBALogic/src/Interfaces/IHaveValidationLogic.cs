@@ -1,0 +1,10 @@
+namespace PCBA.Logic.Interfaces
+{
+    interface IHaveValidationLogic
+    {
+        bool AllOk { get; }
+        int ErrorCount { get; }
+        string ErrorMessage { get; }
+    }
+
+}

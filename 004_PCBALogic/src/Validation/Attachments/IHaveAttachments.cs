@@ -1,0 +1,17 @@
+using PCBA.Data.Interfaces;
+using PCBA.Data.Logging;
+
+namespace PCBA.Logic.Validation.Attachments
+{
+    public interface IHaveAttachments
+    {
+        long DocUid { get; }
+        string CurrentRev { get; }
+        bool CurrentRevOnly { get; }
+        IHavePcbaNumber PcbaNumber { get; }
+        IHavePcbNumber PcbNumber { get; }
+        IHaveSchematicFiles SchematicFiles { get; }
+        int ErrorCount { get; set; }
+        string ErrorMessage { get; set; }
+    }
+}
