@@ -8,7 +8,7 @@
  * ReleaseLicense, HeartbeatCheckThisLicense and GetRoamingExpiration act on that field, so
  * GetTheLicense must run first.
  */
-using GARVAREN.SharedCode;
+using static GARVAREN.SharedCode;
 using Reprise;
 using System;
 using System.Collections.Generic;

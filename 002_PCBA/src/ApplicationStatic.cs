@@ -13,7 +13,6 @@ using PCBA.View.CleanUpTool;
 using PCBA.View.NewProject;
 using PCBA.View.UserOptions;
 using SharedCode;
-using SharedCode.Portal;
 using System;
 using System.Windows;
 
@@ -232,6 +231,10 @@ namespace PCBA
         {
             Log.TraceStart("ApplicationStatic", System.Reflection.MethodBase.GetCurrentMethod().Name,
                 docUId);
+
+            var project = new PCBA.Data.PCBA.PCBAProject(docUId);
+            new PCBA.Logic.LegacyDocuments.AssociateDocuments_BackgroundMethod(docUId, new System.Collections.Generic.Dictionary<string, string>())
+                .ObsoleteDocuments(new[] { project.LegacyPcbaNumber, project.LegacyPcbNumber, project.LegacySchematicNumber });
 
             Log.TraceEnd("ApplicationStatic", System.Reflection.MethodBase.GetCurrentMethod().Name,
                 docUId);

@@ -21,7 +21,7 @@ namespace PCBA.Data
 
         public const string CustomScriptExt = ".LST";
 
-        public const string OnAddPcbaAttachmentFileNameNoExt = "OnAddZenlaBexAttachment";
+        public const string OnAddPcbaAttachmentFileNameNoExt = "OnAddMWElectricalAttachment";
 
         public static string OnAddPcbaAttachmentFullFileName
         {

@@ -14,13 +14,13 @@ namespace PCBA.Data.Database
 
         public static DBConnection Instance { get { return _lazy.Value; } }
 
-        public IDatabaseConnection Database { get { return SharedCode.DBConnection; } }
+        public IDatabaseConnection Database { get { return SharedCode.SharedCode.DBConnection; } }
 
         #endregion Accessor Methods
 
         public DBConnection()
         {
-            SharedCode.Initialize("MWElectrical");
+            SharedCode.SharedCode.Initialize("MWElectrical");
         }
     }
 }

@@ -21,7 +21,7 @@ namespace PCBA.Data.Logging
 
         public AppLogger()
         {
-            SharedCode.Initialize("MWElectrical");
+            SharedCode.SharedCode.Initialize("MWElectrical");
             logger = new GARVAREN_Logger_NLOG("MWElectrical");
             logger.WriteDebug("Initialized Logger...");
         }

@@ -107,7 +107,7 @@ namespace PCBA.Data.Options
         private string archiveAttachmetsFolder = "";
         public string ArchiveAttachmentsFolder { get { return archiveAttachmetsFolder; } }
 
-        private AttachmentSubFolderOption attachmentSubFolder = AttachmentSubFolderOption.NoSubFolder;
+        private AttachmentSubFolderOption attachmentSubFolder = AttachmentSubFolderOption.RootFolder;
         public AttachmentSubFolderOption AttachmentSubFolder { get { return attachmentSubFolder; } }
 
         private LocalViewingFolderOptions localViewingFolderOption = LocalViewingFolderOptions.CTemp;

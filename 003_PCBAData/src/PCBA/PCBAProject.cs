@@ -167,7 +167,7 @@ namespace PCBA.Data.PCBA
             Log.TraceStart(GetType().FullName, MethodBase.GetCurrentMethod().Name);
             if (UniqueId > 0)
             {
-                DataTable tbl = Database.GetDataTable(string.Format("SELECT {0}, {1}, {2}, {3}, {4}, {5}, {6}, {7} FROM {8} WHERE {9} = {10}", GlobalOpts.PcbaField, Fields.FolderField, Fields.FileNameField, GlobalOpts.PcbField, GlobalOpts.SchemaField, GlobalOpts.LegacyPcbaField, GlobalOpts.PcbField, GlobalOpts.LegacySchemaField, SharedCode.SharedCode.Localizer.DocTable, Fields.UidField, UniqueId));
+                DataTable tbl = Database.GetDataTable(string.Format("SELECT {0}, {1}, {2}, {3}, {4}, {5}, {6}, {7} FROM {8} WHERE {9} = {10}", GlobalOpts.PcbaField, Fields.FolderField, Fields.FileNameField, GlobalOpts.PcbField, GlobalOpts.SchemaField, GlobalOpts.LegacyPcbaField, GlobalOpts.LegacyPcbField, GlobalOpts.LegacySchemaField, SharedCode.SharedCode.Localizer.DocTable, Fields.UidField, UniqueId));
                 if (tbl != null)
                 {
                     if (tbl.Rows.Count > 0)

@@ -102,11 +102,14 @@ namespace PCBA.Logic.About
             string folder = Path.Combine(Path.GetTempPath(), "MechWorks_PDM", "MWElectrical", dateAppend);
             var d = new DirectoryInfo(folder);
 
-            foreach (DirectoryInfo di in d.GetDirectories())
+            if (d.Exists)
             {
-                foreach (FileInfo fi in di.GetFiles())
+                foreach (DirectoryInfo di in d.GetDirectories())
                 {
-                    files.Add(fi.FullName);
+                    foreach (FileInfo fi in di.GetFiles())
+                    {
+                        files.Add(fi.FullName);
+                    }
                 }
             }
 

@@ -11,7 +11,7 @@ namespace PCBA.Logic.Attachments
         #region Properties
         private static PCBA.Data.Options.GlobalOptions opts { get { return PCBA.Data.Options.GlobalOptions.Instance; } }
         private static GARVAREN.Common.Logging.ILogger Log { get { return PCBA.Data.Logging.AppLogger.Instance.Logger; } }
-        private static Data.Database.IDatabaseConnection DBConnection { get { return PCBA.Data.Database.DBConnection.Instance.Database; } }
+        private static IDatabaseConnection DBConnection { get { return PCBA.Data.Database.DBConnection.Instance.Database; } }
         public static PCBA.Data.Localization.AppLocalization Localizer { get { return PCBA.Data.Localization.AppLocalization.Instance; } }
         #endregion
 
@@ -87,7 +87,7 @@ namespace PCBA.Logic.Attachments
 
                 switch( opts.AttachmentSubFolder )
                 {
-                    case Data.Enums.AttachmentSubFolderOption.Regular:
+                    case Data.Enums.AttachmentSubFolderOption.ByPcbaNumber:
 
                         string pcbaId = DBConnection.GetDocumentValue( prjUid, SharedCode.Localizer.IdField );
                         if( pcbaId != "" )
@@ -104,7 +104,7 @@ namespace PCBA.Logic.Attachments
                         }
 
                         break;
-                    case Data.Enums.AttachmentSubFolderOption.CS_Postfix:
+                    case Data.Enums.AttachmentSubFolderOption.CustomScript:
 
                         var scriptMan = new Data.CustomScripts.OnAddPcbaAttachment( prjUid, filePath, archiving );
                         scriptMan.ExecuteScript();

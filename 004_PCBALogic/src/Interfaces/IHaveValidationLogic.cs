@@ -1,10 +1,10 @@
 namespace PCBA.Logic.Interfaces
 {
-    interface IHaveValidationLogic
+    public interface IHaveValidationLogic
     {
         bool AllOk { get; }
         int ErrorCount { get; }
         string ErrorMessage { get; }
+        void AddError(string eMessage);
     }
-
 }

@@ -219,6 +219,41 @@ namespace PCBA.Logic.LegacyDocuments
             return ok;
         }
 
+        /// <summary>
+        /// Freezes the legacy documents with these IDs, the ones associated with the project.
+        /// </summary>
+        public bool ObsoleteDocuments( IEnumerable<string> docIds )
+        {
+            #region trace
+
+            Log.TraceStart( this.GetType().FullName, MethodBase.GetCurrentMethod().Name, new string[] { PcbaProjectUid.ToString() } );
+
+            #endregion
+
+            bool ok = true;
+            foreach( string docId in docIds )
+            {
+                if( !string.IsNullOrWhiteSpace( docId ) )
+                {
+                    foreach( long legacyDocUid in GetLegacyDocumentUids( docId ) )
+                    {
+                        if( !ObsoleteDocument( legacyDocUid ) )
+                        {
+                            ok = false;
+                        }
+                    }
+                }
+            }
+
+            #region end
+
+            Log.TraceEnd( this.GetType().FullName, MethodBase.GetCurrentMethod().Name, new string[] { ok.ToString(), PcbaProjectUid.ToString() } );
+
+            #endregion
+
+            return ok;
+        }
+
         private bool ObsoleteDocument( long docUid )
         {
             #region trace

@@ -281,7 +281,7 @@ namespace PCBA.Logic.Utility
 
                 string tempZipFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), zipFileName);
 
-                retVal = Data.General.CreateTempMirror(folderName, false, ref tempFolder);
+                retVal = Data.General.CreateTempMirror(folderName, false, out tempFolder);
                 if (retVal)
                 {
                     // Delete the temporary zip file, if it exists.

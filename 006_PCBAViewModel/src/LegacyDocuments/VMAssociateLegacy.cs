@@ -373,6 +373,9 @@ namespace PCBA.ViewModel.LegacyDocuments
                 this.LegacySchematicEnabled = false;
             }
 
+            this.LegacyPcbaHasChanged = false;
+            this.LegacyPcbHasChanged = false;
+            this.LegacySchematicHasChanged = false;
             this.SomethingHasChanged = false;
         }
 

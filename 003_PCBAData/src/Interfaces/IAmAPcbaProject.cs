@@ -1,0 +1,6 @@
+namespace PCBA.Data.Interfaces
+{
+    public interface IAmAPcbaProject : IHaveAUniqueId, IHavePcbaNumber, IHavePcbNumber, IHaveSchematicFiles, IHaveNecessaryFolders
+    {
+    }
+}

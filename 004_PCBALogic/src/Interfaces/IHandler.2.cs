@@ -1,8 +1,0 @@
-namespace PCBA.Logic.Interfaces
-{
-    public interface IHandler<T> where T : class
-    {
-        IHandler<T> SetNext(IHandler<T> next);
-        void Handle(T request);
-    }
-}
