@@ -190,6 +190,7 @@ namespace PCBA.Logic.About
             //options
             sb.Append(Environment.NewLine);
             sb.Append("OPTIONS");
+            sb.Append(Environment.NewLine);
             sb.Append("Parent Project Name: " + environment.ParentProjectName);
             sb.Append(Environment.NewLine);
             sb.Append("Root Parent Folder: " + environment.RootParentFolder);
