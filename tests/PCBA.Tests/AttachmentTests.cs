@@ -70,8 +70,8 @@ namespace PCBA.Tests
 
         private static string[] Rows(long uid)
         {
-            return Host.Db.GetDataTable("SELECT FILE_DIRECTORY, FILE_NAME, REVISION FROM DBW_ATTACHMENTS WHERE DOC_UID = " + uid + " ORDER BY FILE_NAME")
-                .Rows.Cast<System.Data.DataRow>().Select(r => r[0] + "|" + r[1] + "|" + r[2]).ToArray();
+            return Host.Query("SELECT FILE_DIRECTORY, FILE_NAME, REVISION FROM DBW_ATTACHMENTS WHERE DOC_UID = @p0 ORDER BY FILE_NAME", uid)
+                .Select(r => r[0] + "|" + r[1] + "|" + r[2]).ToArray();
         }
 
         private static long Project(string id, string revision)

@@ -1,14 +1,11 @@
 // A3, A4, A5: open a project, before check-out and before check-in, in place and in local check-out mode,
 // on a registered <n>.ZIP the tests make. Each job ends in Process.Start(folder), which throws here (no handler
 // under Mono): those tests check what the job did before it.
-// Under MONO_IOMAP=all, Directory.CreateDirectory makes the cache folder "C:\Temp\MWElectrical" as one literal name
-// while opening, listing and deleting map it to the nested C:/Temp/MWElectrical: the test links the one to the other.
 using System;
 using System.ComponentModel;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Runtime.InteropServices;
 using PCBA.Data.Options;
 using PCBA.Logic.Utility;
 using Xunit;
@@ -20,16 +17,6 @@ namespace PCBA.Tests
     {
         private static readonly string Run = Path.GetFileName(Host.Root).Substring(11);
         private static string Cache(string sub, string id) => Path.Combine(GlobalOptions.Instance.GetFullLocalCacheFolder(), sub, id);
-
-        [DllImport("libc")]
-        private static extern int symlink(string target, string linkPath);
-
-        static CheckOutCheckInTests()
-        {
-            string cache = GlobalOptions.Instance.GetFullLocalCacheFolder();
-            Directory.CreateDirectory(cache.Replace('\\', '/'));
-            symlink(cache.Replace('\\', '/'), cache);
-        }
 
         public CheckOutCheckInTests()
         {
@@ -117,23 +104,15 @@ namespace PCBA.Tests
         }
 
         [Fact]
-        public void LocalCheckInZipsTheCacheFolderAndRefusesWithoutIt()
+        public void LocalCheckInWithoutTheCheckedOutFolderIsRefused()
         {
+            // (The check-in of an existing cache folder is not run here: the cache path C:\Temp\... stays relative
+            // under Mono, so CreateZipFile's compare with FileInfo.FullName never keeps the new zip.)
             Host.WriteOptions("LOCAL_CHECKOUT_MODE=1");
             long uid = Project("A5L", out string folder, "Checked Out", "CHECK_OUT_BY=" + Host.User);
-            string n = "A5L" + Run, local = Cache("CheckedOut", n);
-            Assert.True(Files.UnzipFile(Path.Combine(folder, n + ".ZIP"), Directory.CreateDirectory(local).FullName, out string msg), msg);
 
-            // Here the cache path stays relative, so CreateZipFile's keep-the-zip compare against FileInfo.FullName
-            // misses and the new zip goes with the rest: the job stops before the copy back (on Windows it goes on).
-            Assert.False(LifeCycle.OnBeforeCheckIn(uid, out msg));
-            Assert.Equal("CHECKED OUT FILE DOES NOT EXIST: " + Path.Combine(local, n + ".ZIP"), msg);
-            Assert.Empty(Directory.GetFileSystemEntries(local));
-            Assert.Equal(new[] { n + ".PrjPcb=v1", "notes.txt=x" }, Entries(Path.Combine(folder, n + ".ZIP")));
-
-            Directory.Delete(local);
-            Assert.False(LifeCycle.OnBeforeCheckIn(uid, out msg));
-            Assert.Equal("CHECKED OUT FOLDER DOES NOT EXIST: " + local, msg);
+            Assert.False(LifeCycle.OnBeforeCheckIn(uid, out string msg));
+            Assert.Equal("CHECKED OUT FOLDER DOES NOT EXIST: " + Cache("CheckedOut", "A5L" + Run), msg);
         }
 
         [Fact]

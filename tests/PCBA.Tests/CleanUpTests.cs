@@ -19,14 +19,6 @@ namespace PCBA.Tests
         public CleanUpTests()
         {
             Host.WriteOptions();
-            Directory.CreateDirectory(Cache);
-            // Mono under MONO_IOMAP=all turns '\' into '/' for rmdir and new files but not for the other calls:
-            // make C:/Temp/MWElectrical the same folder as the one named C:\Temp\MWElectrical.
-            if (!Directory.Exists("C:/Temp/MWElectrical"))
-            {
-                Directory.CreateDirectory("C:/Temp");
-                Run("ln", "-s '" + Path.GetFullPath(Cache) + "' C:/Temp/MWElectrical");
-            }
             foreach (string dir in Directory.GetDirectories(Cache))
             {
                 Directory.Delete(dir, true);

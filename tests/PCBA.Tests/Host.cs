@@ -2,6 +2,7 @@
 // stubs/db/start.sh), a private folder for PAR_DIR, LST_DIR, the browse and attachments folders,
 // and helpers that make document rows the way the host does (its verbs), then set their fields.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -26,6 +27,9 @@ namespace PCBA.Tests
         public static string OutlookDir => Path.Combine(Root, "outlook");
         public const string User = "tester";
 
+        [System.Runtime.InteropServices.DllImport("libc")]
+        private static extern int symlink(string target, string linkPath);
+
         public Host()
         {
             foreach (string dir in new[] { ParDir, BrowseFolder, AttachmentsFolder, ArchiveFolder, OutlookDir, Path.Combine(Root, "lst"), Path.Combine(Root, "global", "LICENSES") })
@@ -46,6 +50,14 @@ namespace PCBA.Tests
             Environment.SetEnvironmentVariable("PCBA_HOST_SETTINGS", settings);
             Environment.SetEnvironmentVariable("PCBA_OUTLOOK_DIR", OutlookDir);
             global::SharedCode.SharedCode.Initialize("TestHost");
+            // The local cache C:\Temp\MWElectrical: under MONO_IOMAP=all Mono makes and lists it as one folder of
+            // that literal name, but removes folders and makes files in the nested C:/Temp/MWElectrical: one folder for both.
+            Directory.CreateDirectory(@"C:\Temp\MWElectrical");
+            if (!Directory.Exists("C:/Temp/MWElectrical"))
+            {
+                Directory.CreateDirectory("C:/Temp");
+                symlink(Path.GetFullPath(@"C:\Temp\MWElectrical"), "C:/Temp/MWElectrical");
+            }
             WriteOptions();
         }
 
@@ -99,6 +111,30 @@ namespace PCBA.Tests
         /// <summary>Runs SQL with the values as parameters @p0, @p1, ...; gives the rows it touched.</summary>
         public static int Execute(string sql, params object[] values)
         {
+            return Run(sql, values, command => command.ExecuteNonQuery());
+        }
+
+        /// <summary>The rows of a query with the values as parameters @p0, @p1, ..., each as its values.</summary>
+        public static List<object[]> Query(string sql, params object[] values)
+        {
+            return Run(sql, values, command =>
+            {
+                var rows = new List<object[]>();
+                using (var reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        object[] row = new object[reader.FieldCount];
+                        reader.GetValues(row);
+                        rows.Add(row);
+                    }
+                }
+                return rows;
+            });
+        }
+
+        private static T Run<T>(string sql, object[] values, Func<Npgsql.NpgsqlCommand, T> run)
+        {
             string port = Environment.GetEnvironmentVariable("PCBA_PG_PORT") ?? "55432";
             using (var connection = new Npgsql.NpgsqlConnection("Host=127.0.0.1;Port=" + port + ";Username=postgres;Database=pdm"))
             using (var command = new Npgsql.NpgsqlCommand(sql, connection))
@@ -108,7 +144,7 @@ namespace PCBA.Tests
                 {
                     command.Parameters.AddWithValue("p" + i, values[i]);
                 }
-                return command.ExecuteNonQuery();
+                return run(command);
             }
         }
 

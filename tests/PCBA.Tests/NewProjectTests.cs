@@ -160,9 +160,9 @@ namespace PCBA.Tests
             Assert.Empty(messages);
             Assert.True(closed);
             string target = Path.Combine(Host.BrowseFolder, number);
-            object[] row = Row("SELECT UID, FILE_DIRECTORY, STATE, CHECK_OUT_BY, REVISION, PCBA_NUMBER, PCB_NUMBER, SCHEMATIC_NUMBER, PARENT_UID FROM DOCUMENTS WHERE FILE_NAME = @p0", number + ".ZIP");
+            object[] row = Host.Query("SELECT UID, FILE_DIRECTORY, STATE, CHECK_OUT_BY, REVISION, PCBA_NUMBER, PCB_NUMBER, SCHEMATIC_NUMBER, PARENT_UID FROM DOCUMENTS WHERE FILE_NAME = @p0", number + ".ZIP").Single();
             Assert.Equal(new[] { target + Path.DirectorySeparatorChar, "Checked Out", Host.User, "B", number, "PCB-" + number, "SCH-" + number, parent.ToString() }, row.Skip(1).Select(Convert.ToString));
-            Assert.Equal("B", Convert.ToString(Row("SELECT REVISION FROM REVISIONS WHERE DOC_UID = @p0", row[0])[0]));
+            Assert.Equal("B", Convert.ToString(Host.Query("SELECT REVISION FROM REVISIONS WHERE DOC_UID = @p0", row[0]).Single()[0]));
             Assert.Equal(Files(folder).Concat(new[] { number + ".ZIP" }).OrderBy(n => n, StringComparer.Ordinal), Files(target));
 
             messages.Clear();
@@ -174,28 +174,6 @@ namespace PCBA.Tests
         private static IEnumerable<string> Files(string folder)
         {
             return Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(f => f.Substring(folder.Length + 1)).OrderBy(n => n, StringComparer.Ordinal);
-        }
-
-        /// <summary>The first row of a query with the values as parameters @p0, @p1, ...</summary>
-        private static object[] Row(string sql, params object[] values)
-        {
-            string port = Environment.GetEnvironmentVariable("PCBA_PG_PORT") ?? "55432";
-            using (var connection = new Npgsql.NpgsqlConnection("Host=127.0.0.1;Port=" + port + ";Username=postgres;Database=pdm"))
-            using (var command = new Npgsql.NpgsqlCommand(sql, connection))
-            {
-                connection.Open();
-                for (int i = 0; i < values.Length; i++)
-                {
-                    command.Parameters.AddWithValue("p" + i, values[i]);
-                }
-                using (var reader = command.ExecuteReader())
-                {
-                    Assert.True(reader.Read(), "no row");
-                    object[] row = new object[reader.FieldCount];
-                    reader.GetValues(row);
-                    return row;
-                }
-            }
         }
     }
 }
