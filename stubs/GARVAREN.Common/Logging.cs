@@ -36,7 +36,6 @@ namespace GARVAREN.Common.Logging
 
     public class GARVAREN_Logger_NLOG : ILogger
     {
-        private readonly string appName;
         private readonly Logger logger;
         private readonly LoggingRule rule;
         private readonly string settingsFile;
@@ -47,7 +46,6 @@ namespace GARVAREN.Common.Logging
 
         public GARVAREN_Logger_NLOG(string appName)
         {
-            this.appName = appName;
             settingsFile = Path.Combine(Path.GetTempPath(), appName + ".logsettings");
             if (File.Exists(settingsFile))
             {

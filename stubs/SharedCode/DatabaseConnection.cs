@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Reflection;
 using Npgsql;
 
@@ -23,19 +24,7 @@ namespace SharedCode
 
         public string GetValue(string sql)
         {
-            try
-            {
-                using (NpgsqlConnection connection = Open())
-                using (NpgsqlCommand command = new NpgsqlCommand(sql, connection))
-                {
-                    return Convert.ToString(command.ExecuteScalar());
-                }
-            }
-            catch (Exception ex)
-            {
-                SharedCode.Log.WriteError(ex, "Query failed: " + sql, GetType().FullName, MethodBase.GetCurrentMethod().Name);
-                return "";
-            }
+            return Scalar(sql);
         }
 
         public List<string> GetAllValues(string sql)
@@ -82,21 +71,7 @@ namespace SharedCode
 
         public string GetDocumentValue(long docUid, string field)
         {
-            string sql = "SELECT " + field + " FROM " + Localizer.DocTable + " WHERE " + Localizer.UidField + " = @uid";
-            try
-            {
-                using (NpgsqlConnection connection = Open())
-                using (NpgsqlCommand command = new NpgsqlCommand(sql, connection))
-                {
-                    command.Parameters.AddWithValue("uid", docUid);
-                    return Convert.ToString(command.ExecuteScalar());
-                }
-            }
-            catch (Exception ex)
-            {
-                SharedCode.Log.WriteError(ex, "Query failed: " + sql, GetType().FullName, MethodBase.GetCurrentMethod().Name, docUid);
-                return "";
-            }
+            return Scalar("SELECT " + field + " FROM " + Localizer.DocTable + " WHERE " + Localizer.UidField + " = @uid", new NpgsqlParameter("uid", docUid));
         }
 
         public bool ExecuteCommand(string sql)
@@ -114,6 +89,25 @@ namespace SharedCode
         }
 
         #endregion IDatabaseConnection
+
+        /// <summary>The first column of the first row as a string ("" for none or NULL); errors are logged and give "".</summary>
+        private string Scalar(string sql, params NpgsqlParameter[] parameters)
+        {
+            try
+            {
+                using (NpgsqlConnection connection = Open())
+                using (NpgsqlCommand command = new NpgsqlCommand(sql, connection))
+                {
+                    command.Parameters.AddRange(parameters);
+                    return Convert.ToString(command.ExecuteScalar());
+                }
+            }
+            catch (Exception ex)
+            {
+                SharedCode.Log.WriteError(ex, "Query failed: " + sql, GetType().FullName, MethodBase.GetCurrentMethod().Name, parameters.Select(p => p.Value).ToArray());
+                return "";
+            }
+        }
 
         /// <summary>Runs a command with its parameters; the number of rows it touched. Throws on an error.</summary>
         internal int Execute(string sql, params NpgsqlParameter[] parameters)

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using PCBA.Logic.Attachments;
 using Xunit;
@@ -22,45 +21,22 @@ namespace PCBA.Tests
         /// <summary>Runs AddAttachment, picking the files in its open-file dialog; gives the titles of the message boxes it showed.</summary>
         private static List<string> AddPicking(long uid, params string[] files)
         {
-            var titles = new List<string>();
-            bool running = true;
-            var driver = new Thread(() =>
+            using (var boxes = new MessageBoxes(form =>
             {
-                while (running)
+                List<Control> controls = All(form).ToList();
+                Button open = controls.OfType<Button>().FirstOrDefault(b => b.Text == "Open");
+                if (open != null && form.Visible)
                 {
-                    foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList())
-                    {
-                        try
-                        {
-                            form.Invoke((Action)(() =>
-                            {
-                                List<Control> controls = All(form).ToList();
-                                Button open = controls.OfType<Button>().FirstOrDefault(b => b.Text == "Open");
-                                if (open == null)
-                                {
-                                    titles.Add(form.Text);
-                                    form.Close();
-                                }
-                                else if (form.Visible)
-                                {
-                                    // the dialog's file name box takes several quoted full paths
-                                    controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = string.Join(" ", files.Select(f => "\"" + f + "\""));
-                                    open.PerformClick();
-                                }
-                            }));
-                        }
-                        catch (Exception)
-                        {
-                        }
-                    }
-                    Thread.Sleep(100);
+                    // the dialog's file name box takes several quoted full paths
+                    controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = string.Join(" ", files.Select(f => "\"" + f + "\""));
+                    open.PerformClick();
                 }
-            }) { IsBackground = true };
-            driver.Start();
-            AttachmentManagement.AddAttachment(uid);
-            running = false;
-            driver.Join();
-            return titles;
+                return open != null;
+            }))
+            {
+                AttachmentManagement.AddAttachment(uid);
+                return boxes.Titles;
+            }
         }
 
         private static IEnumerable<Control> All(Control parent)

@@ -26,6 +26,7 @@ namespace PCBA.Tests
         public static string ArchiveFolder => Path.Combine(Root, "archive");
         public static string OutlookDir => Path.Combine(Root, "outlook");
         public const string User = "tester";
+        public static readonly string ConnectionString = "Host=127.0.0.1;Port=" + (Environment.GetEnvironmentVariable("PCBA_PG_PORT") ?? "55432") + ";Username=postgres;Database=pdm";
 
         [System.Runtime.InteropServices.DllImport("libc")]
         private static extern int symlink(string target, string linkPath);
@@ -36,11 +37,10 @@ namespace PCBA.Tests
             {
                 Directory.CreateDirectory(dir);
             }
-            string port = Environment.GetEnvironmentVariable("PCBA_PG_PORT") ?? "55432";
             string settings = Path.Combine(Root, "host.ini");
             File.WriteAllLines(settings, new[]
             {
-                "CONNECTION=Host=127.0.0.1;Port=" + port + ";Username=postgres;Database=pdm",
+                "CONNECTION=" + ConnectionString,
                 "GLOBAL_PARAMETERS_PATH=" + Path.Combine(Root, "global"),
                 "USER_NAME=" + User,
                 "RUNNING_APP=TestHost",
@@ -135,8 +135,7 @@ namespace PCBA.Tests
 
         private static T Run<T>(string sql, object[] values, Func<Npgsql.NpgsqlCommand, T> run)
         {
-            string port = Environment.GetEnvironmentVariable("PCBA_PG_PORT") ?? "55432";
-            using (var connection = new Npgsql.NpgsqlConnection("Host=127.0.0.1;Port=" + port + ";Username=postgres;Database=pdm"))
+            using (var connection = new Npgsql.NpgsqlConnection(ConnectionString))
             using (var command = new Npgsql.NpgsqlCommand(sql, connection))
             {
                 connection.Open();

@@ -1,4 +1,5 @@
-// Closes the WinForms message boxes a job opens (under Xvfb) and keeps their titles.
+// Closes the WinForms message boxes a job opens (under Xvfb) and keeps their titles; a form the given
+// answer handles (a dialog it fills in) is left to it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,7 +14,7 @@ namespace PCBA.Tests
         private volatile bool running = true;
         private readonly Thread closer;
 
-        public MessageBoxes()
+        public MessageBoxes(Func<Form, bool> answer = null)
         {
             closer = new Thread(() =>
             {
@@ -23,7 +24,14 @@ namespace PCBA.Tests
                     {
                         try
                         {
-                            box.Invoke((Action)(() => { lock (Titles) Titles.Add(box.Text); box.Close(); }));
+                            box.Invoke((Action)(() =>
+                            {
+                                if (answer == null || !answer(box))
+                                {
+                                    lock (Titles) Titles.Add(box.Text);
+                                    box.Close();
+                                }
+                            }));
                         }
                         catch (Exception)
                         {
