@@ -8,7 +8,7 @@ if [ -z "${PCBA_HOST_SETTINGS:-}" ]; then
     dir=$(mktemp -d)
     mkdir -p "$dir/global/LICENSES" "$dir/par" "$dir/lst"
     printf '%s\n' "CONNECTION=Host=127.0.0.1;Port=${PCBA_PG_PORT:-55432};Username=postgres;Database=pdm" \
-        "GLOBAL_PARAMETERS_PATH=$dir/global" "PAR_DIR=$dir/par" "LST_DIR=$dir/lst" "RUNNING_APP=ExampleHost" > "$dir/host.ini"
+        "GLOBAL_PARAMETERS_PATH=$dir/global" "PAR_DIR=$dir/par" "LST_DIR=$dir/lst/" "RUNNING_APP=ExampleHost" > "$dir/host.ini"
     export PCBA_HOST_SETTINGS="$dir/host.ini"
 fi
 bash stubs/db/start.sh >/dev/null || exit 1

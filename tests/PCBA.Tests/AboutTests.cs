@@ -21,6 +21,7 @@ namespace PCBA.Tests
             string lst = Path.Combine(Host.Root, "lst");
             Host.Write(lst, "PCBA.LIB", "' PCBA library\n\t'Version: 2.5\n");
             Host.Write(lst, "OnAddMWElectricalAttachment.LST");
+            Host.Write(Path.Combine(lst, "PCBA"), "PCBA.VBS", "' PCBA script\n\t'Version: 3.1\n");
         }
 
         [Fact]
@@ -33,10 +34,12 @@ namespace PCBA.Tests
 
             var about = new VMAbout().AboutInformation;
 
+            Assert.Equal("1.0.0", about.ThisAppVersion);
             Assert.Equal("PARENT (All boards)", about.ParentProjectName);
             Assert.Equal(before + 1, about.NumberOfElectricalProjects);
             Assert.Equal(Host.Db.GetValue("SELECT COUNT(*) FROM DOCUMENTS WHERE PCBA_NUMBER IS NOT NULL"), about.NumberOfElectricalProjects.ToString());
             Assert.Equal("2.5", about.MainScripts.Single(s => s.Alias == "PCBA.LIB").Version);
+            Assert.Equal("3.1", about.MainScripts.Single(s => s.Alias == "PCBA.VBS").Version);
             Assert.Equal(new[] { "OnAddMWElectricalAttachment.LST" }, about.CustomScripts.Select(s => s.Alias));
         }
 

@@ -119,30 +119,45 @@ namespace PCBA.Tests
                          Names(Directory.GetFileSystemEntries(Cache, "*", SearchOption.AllDirectories)));
         }
 
-        [Fact]
-        public void FilesAndFoldersThatCannotBeDeletedAreBothListed()
+        /// <summary>Cleans up with the given paths made immutable (chattr +i): not even root can delete them.</summary>
+        private static VMCleanUpTool CleanUpWithLocked(params string[] locked)
         {
-            string lockedFile = Host.Write(Item("Viewing"), "locked.txt");
-            string lockedFolder = Item("Viewing/LockedFolder");
-            Directory.CreateDirectory(lockedFolder);
-            string freeFile = Host.Write(Item("Viewing"), "free.txt");
             VMCleanUpTool vm = Load();
-            // Immutable (chattr +i): not even root can delete them.
-            Run("chattr", "+i '" + Path.GetFullPath(lockedFile) + "' '" + Path.GetFullPath(lockedFolder) + "'");
+            string paths = "'" + string.Join("' '", locked.Select(Path.GetFullPath)) + "'";
+            Run("chattr", "+i " + paths);
             try
             {
                 CleanUp(vm);
             }
             finally
             {
-                Run("chattr", "-i '" + Path.GetFullPath(lockedFile) + "' '" + Path.GetFullPath(lockedFolder) + "'");
+                Run("chattr", "-i " + paths);
             }
-
             Assert.False(vm.BPCleanUp.AllOk);
+            return vm;
+        }
+
+        [Fact]
+        public void FilesThatCannotBeDeletedAreListedElseTheFolders()
+        {
+            string lockedFile = Host.Write(Item("Viewing/V1"), "locked.txt");
+            string freeFile = Host.Write(Item("Viewing"), "free.txt");
+
+            VMCleanUpTool vm = CleanUpWithLocked(lockedFile);
+
             Assert.Equal(new[] { lockedFile }, vm.BPCleanUp.Results.FilesICannotDelete);
-            Assert.Equal(new[] { lockedFolder }, vm.BPCleanUp.Results.FoldersICannotDelete);
-            Assert.Equal(lockedFile + Environment.NewLine + lockedFolder + Environment.NewLine, vm.BPCleanUp.Results.ListMessage);
+            Assert.Equal(new[] { Item("Viewing/V1") }, vm.BPCleanUp.Results.FoldersICannotDelete);
+            Assert.Equal(lockedFile + Environment.NewLine, vm.BPCleanUp.Results.ListMessage);
             Assert.False(File.Exists(freeFile));
+
+            string lockedFolder = Item("Viewing/LockedFolder");
+            Directory.CreateDirectory(lockedFolder);
+
+            vm = CleanUpWithLocked(lockedFolder);
+
+            Assert.Empty(vm.BPCleanUp.Results.FilesICannotDelete);
+            Assert.Equal(lockedFolder + Environment.NewLine, vm.BPCleanUp.Results.ListMessage);
+            Assert.False(File.Exists(lockedFile));
         }
     }
 }

@@ -45,7 +45,7 @@ namespace PCBA.Tests
                 "USER_NAME=" + User,
                 "RUNNING_APP=TestHost",
                 "PAR_DIR=" + ParDir,
-                "LST_DIR=" + Path.Combine(Root, "lst"),
+                "LST_DIR=" + Path.Combine(Root, "lst") + Path.DirectorySeparatorChar,
             });
             Environment.SetEnvironmentVariable("PCBA_HOST_SETTINGS", settings);
             Environment.SetEnvironmentVariable("PCBA_OUTLOOK_DIR", OutlookDir);

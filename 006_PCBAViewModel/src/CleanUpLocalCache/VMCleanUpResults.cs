@@ -55,10 +55,13 @@ namespace PCBA.ViewModel.CleanUpLocalCache {
         public void SetMessage() {
             StringBuilder sb = new StringBuilder("");
 
-            foreach (string s in FilesICannotDelete)
-                sb.AppendLine(s);
-            foreach (string s in FoldersICannotDelete)
-                sb.AppendLine(s);
+            if (FilesICannotDelete.Count > 0) {
+                foreach (string s in FilesICannotDelete)
+                    sb.AppendLine(s);
+            } else {
+                foreach (string s in FoldersICannotDelete)
+                    sb.AppendLine(s);
+            }
 
             listMessage = sb.ToString();
             OnPropertyChanged("ListMessage");
