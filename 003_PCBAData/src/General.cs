@@ -216,7 +216,7 @@ namespace PCBA.Data
                 }
                 if (dir_created)
                 {
-                    CopySubDir(subDir, destinationSubFolderName, includeSystemFiles);
+                    r &= CopySubDir(subDir, destinationSubFolderName, includeSystemFiles);
                 }
             }
             return r;

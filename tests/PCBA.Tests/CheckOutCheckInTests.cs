@@ -134,6 +134,12 @@ namespace PCBA.Tests
             Assert.Throws<Win32Exception>(() => General.OpenProject(uid));
             Assert.Equal(new[] { n + ".PrjPcb" }, Names(viewing));
             Assert.Equal("v2", File.ReadAllText(Path.Combine(viewing, n + ".PrjPcb")));
+
+            // Checked in with its zip missing: nothing to open.
+            File.Delete(Path.Combine(folder, n + ".ZIP"));
+            Host.Set(uid, "STATE=Checked In", "CHECK_OUT_BY=");
+            General.OpenProject(uid);
+            Assert.Empty(Names(viewing));
         }
     }
 }

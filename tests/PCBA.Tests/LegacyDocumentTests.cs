@@ -22,7 +22,7 @@ namespace PCBA.Tests
         }
 
         /// <summary>The window's OK: the view-model starts the background method; waits for it to complete.</summary>
-        private static void Associate(VMAssociateLegacy vm)
+        private static void Associate(VMAssociateLegacy vm, bool allOk = true)
         {
             using (var done = new ManualResetEventSlim())
             {
@@ -30,7 +30,7 @@ namespace PCBA.Tests
                 vm.AssociateDocuments();
                 Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
             }
-            Assert.True(vm.BPMethod.AllOk, vm.BPMethod.ErrorMessage);
+            Assert.True(vm.BPMethod.AllOk == allOk, vm.BPMethod.ErrorMessage);
         }
 
         /// <summary>The find window's OK stays disabled; gives the validator's message.</summary>
@@ -108,6 +108,22 @@ namespace PCBA.Tests
             Assert.Equal("kept", Value(first, "DESCRIPTION"));
             Assert.Equal("LGC2", Value(prj, "LEGACY_PCB_NUMBER"));
             Assert.Equal("Obsolete", Value(second, "STATE"));
+        }
+
+        [Fact]
+        public void ARevisionThatCannotBeFrozenIsReportedAndKeepsItsDescription()
+        {
+            long prj = Host.AddDocument(Path.Combine(Host.NewFolder("LGE"), "PRJE.ZIP"), "Checked Out", "REVISION=A");
+            long released = Host.AddDocument(Path.Combine(Host.NewFolder("LGE"), "LGE1.DWG"), "Released");
+            long inWork = Host.AddDocument(Path.Combine(Host.NewFolder("LGE"), "LGE1.DWG"), "Checked In");
+            var vm = new VMAssociateLegacy(prj);
+            vm.LegacyPcbaFile = "LGE1";
+
+            Associate(vm, false);
+
+            Assert.Equal("ERROR ASSOCIATING DOCUMENT: LGE1 - FAILED TO ASSOCIATE ALL DOCUMENTS", vm.BPMethod.ErrorMessage);
+            Assert.Equal(new[] { "Obsolete", "Replaced by PRJE rev A" }, new[] { Value(released, "STATE"), Value(released, "DESCRIPTION") });
+            Assert.Equal(new[] { "Checked In", "" }, new[] { Value(inWork, "STATE"), Value(inWork, "DESCRIPTION") });
         }
 
         [Fact]

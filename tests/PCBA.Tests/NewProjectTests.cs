@@ -123,14 +123,14 @@ namespace PCBA.Tests
         }
 
         [Fact]
-        public void CheckNamesTheFirstMissingPieceAndRegisterStaysOff()
+        public void CheckNamesTheMissingPiecesAndRegisterStaysOff()
         {
             string number = NewNumber();
             vm.StartingRevision = "A";
 
             ChooseFolder(NewProjectFolder(number, number + "_GBR/top.gbr", number + "_SMT/place.txt"));
 
-            Assert.Equal(new[] { Failure("ONE OR MORE MISSING NECESSARY FOLDERS: " + number + "_GBR") }, messages);
+            Assert.Equal(new[] { Failure("ONE OR MORE MISSING NECESSARY FOLDERS: " + number + "_GBR, " + number + "_SMT") }, messages);
             Assert.False(vm.CmdRegisterFolder.CanExecute(null));
             Assert.Equal(messages[0], vm.RegisterTooltip);
 

@@ -2,6 +2,7 @@
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Runtime.InteropServices;
 using PCBA.Data.Options;
 using PCBA.Logic.Utility;
 using Xunit;
@@ -11,6 +12,9 @@ namespace PCBA.Tests
     [Collection("host")]
     public class ProjectFileTests
     {
+        [DllImport("libc")]
+        private static extern int mknod(string path, uint mode, ulong dev);
+
         public ProjectFileTests()
         {
             Host.WriteOptions();
@@ -74,6 +78,22 @@ namespace PCBA.Tests
             Assert.False(Directory.Exists(Path.Combine(folder, "P2_DSN")));
             Assert.True(File.Exists(Path.Combine(folder, "cache.GZ")));
             Assert.True(File.Exists(Path.Combine(folder, "view.TREE")));
+        }
+
+        [Fact]
+        public void ZipFailsAndKeepsTheFolderWhenANestedFileCannotBeCopied()
+        {
+            string folder = Host.NewFolder("P2c");
+            long uid = Host.AddDocument(Path.Combine(folder, "P2c.ZIP"));
+            Host.Write(folder, "P2c.PrjPcb");
+            Host.Write(folder, "P2c_DSN/board.PcbDoc");
+            // A file nobody can read, as one locked by another program is on Windows: here a socket.
+            Assert.Equal(0, mknod(Path.Combine(folder, "P2c_DSN", "locked.PcbDoc"), 0xC1A4, 0));
+
+            Assert.False(Files.CreateZipFile(uid, true, true, out string msg));
+
+            Assert.False(File.Exists(Path.Combine(folder, "P2c.ZIP")));
+            Assert.True(File.Exists(Path.Combine(folder, "P2c_DSN", "board.PcbDoc")));
         }
 
         [Fact]

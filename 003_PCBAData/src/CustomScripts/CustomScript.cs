@@ -49,6 +49,7 @@ namespace PCBA.Data.CustomScripts
             if (File.Exists(FullFileName))
             {
                 Log.WriteDebug("Creating input file", GetType().FullName, MethodBase.GetCurrentMethod().Name, FullFileName);
+                bool inputWritten = true;
                 if (InputFile != "" && InputValues.Count > 0)
                 {
                     try
@@ -65,12 +66,16 @@ namespace PCBA.Data.CustomScripts
                     }
                     catch (Exception ex)
                     {
+                        inputWritten = false;
                         Log.WriteError(ex, "Unable to write input file: " + FullInputFile);
                     }
                 }
 
                 Log.WriteDebug("Executing script", GetType().FullName, MethodBase.GetCurrentMethod().Name, FullFileName);
-                MyMwPdmApi.CallCommandShell("ExecScript", new string[] { (FileNameNoExt + FileExt) });
+                if (inputWritten)
+                {
+                    MyMwPdmApi.CallCommandShell("ExecScript", new string[] { (FileNameNoExt + FileExt) });
+                }
 
                 Log.WriteDebug("Retreiving output values", GetType().FullName, MethodBase.GetCurrentMethod().Name, FullFileName);
                 if (OutputFile != "" && File.Exists(FullOutputFile))

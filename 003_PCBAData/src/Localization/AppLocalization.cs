@@ -99,9 +99,9 @@ namespace PCBA.Data.Localization
         public string GetValue(string key)
         {
             string returnVal = key;
-            if (localizedValues.ContainsKey(key))
+            if (localizedValues.ContainsKey(key.ToUpper()))
             {
-                returnVal = localizedValues[key];
+                returnVal = localizedValues[key.ToUpper()];
             }
             return returnVal;
         }

@@ -226,7 +226,7 @@ namespace PCBA.Data.Options
                                         useCS_OnAssociateLegacyDocuments = General.ConvertToBool(value);
                                         break;
                                     case "ATTACHMENT_SUB_FOLDER":
-                                        if (int.TryParse(value, out int subfolder))
+                                        if (int.TryParse(value, out int subfolder) && Enum.IsDefined(typeof(AttachmentSubFolderOption), subfolder))
                                         {
                                             try
                                             {
@@ -243,7 +243,7 @@ namespace PCBA.Data.Options
                                         }
                                         break;
                                     case "LOCAL_VIEWING_FOLDER_OPTION":
-                                        if (int.TryParse(value, out int lvfOption))
+                                        if (int.TryParse(value, out int lvfOption) && Enum.IsDefined(typeof(LocalViewingFolderOptions), lvfOption))
                                         {
                                             try
                                             {

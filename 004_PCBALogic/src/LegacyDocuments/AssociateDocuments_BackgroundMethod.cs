@@ -168,7 +168,7 @@ namespace PCBA.Logic.LegacyDocuments
 
             if( ok )
             {
-                ObsoleteDocument( legacyDocUid );
+                ok = ObsoleteDocument( legacyDocUid );
             }
 
             if( ok && opts.UpdateDescriptionOfLegacyDocuments )

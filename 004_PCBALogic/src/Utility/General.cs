@@ -117,8 +117,9 @@ namespace PCBA.Logic.Utility
 
                 foreach(DirectoryInfo subDir in dir.GetDirectories())
                 {
-                    ok = ClearDirectory(subDir);
-                    if(ok)
+                    bool cleared = ClearDirectory(subDir);
+                    ok = ok && cleared;
+                    if(cleared)
                     {
                         try
                         {
@@ -210,7 +211,7 @@ namespace PCBA.Logic.Utility
                     {
                         string eMsg = "";
                         string filePath = Path.Combine(folder, fname);
-                        Utility.Files.UnzipFile(filePath, localFolder, true, out eMsg);
+                        ok = Utility.Files.UnzipFile(filePath, localFolder, true, out eMsg);
                     }
                 }
             }

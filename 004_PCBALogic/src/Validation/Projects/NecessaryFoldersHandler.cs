@@ -37,7 +37,7 @@ namespace PCBA.Logic.Validation.Projects
                             sb.Append($", {folder}");
                         }
                     }
-                    request.AddError(Localizer.GetValue("ONE OR MORE MISSING NECESSARY FOLDERS: " + sb.ToString()));
+                    request.AddError($"{Localizer.GetValue("ONE OR MORE MISSING NECESSARY FOLDERS:")} {sb.ToString()}");
                 }
             }
             else
@@ -87,7 +87,6 @@ namespace PCBA.Logic.Validation.Projects
                             missingFolders.Add(folderPair.Key);
                             Log.WriteDebug($"Folder missing: {folderPair.Key}", GetType().FullName, MethodBase.GetCurrentMethod().Name);
                             mbRtn = false;
-                            break;
                         }
                     }
                 }
