@@ -112,7 +112,7 @@ namespace PCBA
 
         #endregion
 
-        #region IPCBATorvono Members
+        #region ApplicationInterface Members
 
         public bool UnzipFile(long docUid, bool overwriteExistingFiles, out string errorMessage)
         {

@@ -56,7 +56,7 @@ namespace PCBA
 
         #endregion
 
-        #region IPCBADenaStatic Members
+        #region ApplicationInterface Wrappers
 
         //
         // This section contains the wrappers to access the methods
@@ -316,8 +316,8 @@ namespace PCBA
         {
             Log.TraceStart("ApplicationStatic", System.Reflection.MethodBase.GetCurrentMethod().Name);
 
-            WindowAbout  WinOpts = new WindowAbout();
-            WinOpts.ShowDialog();
+            WindowAbout WinAbout = new WindowAbout();
+            WinAbout.ShowDialog();
 
             Log.TraceEnd("ApplicationStatic", System.Reflection.MethodBase.GetCurrentMethod().Name);
         }
