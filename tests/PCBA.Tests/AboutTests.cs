@@ -1,4 +1,4 @@
-// B12, B13: the About view-model's information (AboutInfo) and its e-mail support package (AboutDialog -> MSOutlook).
+// The About view-model's information (AboutInfo) and its e-mail support package (AboutDialog -> MSOutlook).
 using System;
 using System.IO;
 using System.IO.Compression;

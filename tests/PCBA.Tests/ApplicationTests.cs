@@ -1,4 +1,4 @@
-// L1, L2: the host's calls through PCBA.Application are refused by the licence check, and
+// The host's calls through PCBA.Application are refused by the licence check, and
 // releasing the licence afterwards holds nothing.
 using System.IO;
 using System.IO.Compression;

@@ -1,4 +1,4 @@
-// A6 and A7: attachments picked in the WinForms open-file dialog (driven under Xvfb) are checked,
+// Attachments picked in the WinForms open-file dialog (driven under Xvfb) are checked,
 // moved and attached; attachments of older revisions are archived with their rows.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// A3, A4, A5: open a project, before check-out and before check-in, in place and in local check-out mode,
+// Open a project, before check-out and before check-in, in place and in local check-out mode,
 // on a registered <n>.ZIP the tests make. Each job ends in Process.Start(folder), which throws here (no handler
 // under Mono): those tests check what the job did before it.
 using System;

@@ -1,4 +1,4 @@
-// B6, B7: the local cache clean-up tool through VMCleanUpTool as CleanUpToolWindow joins it, on a cache the tests make.
+// The local cache clean-up tool through VMCleanUpTool as CleanUpToolWindow joins it, on a cache the tests make.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

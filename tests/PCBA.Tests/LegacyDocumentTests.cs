@@ -1,4 +1,4 @@
-// B3-B5 and A10: legacy documents found, validated and associated through the view-models as the window
+// Legacy documents found, validated and associated through the view-models as the window
 // joins them, and the project's associated legacy documents frozen through ApplicationStatic.
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// L1 and L3: the licence checks refuse (the licensing stand-ins license nothing), and release holds nothing.
+// The licence checks refuse (the licensing stand-ins license nothing), and release holds nothing.
 using System.IO;
 using GARVAREN;
 using GARVAREN.Soraco;

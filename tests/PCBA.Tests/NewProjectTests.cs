@@ -1,4 +1,4 @@
-// B1, B2: a new project chosen in the view-model's folder dialog (driven under Xvfb), checked, and registered.
+// A new project chosen in the view-model's folder dialog (driven under Xvfb), checked, and registered.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// B8-B10 (admin global options) and B11 (user options), through the view-models as their windows use them.
+// Admin global options and user options, through the view-models as their windows use them.
 using System.IO;
 using System.Linq;
 using GARVAREN.Common.Logging;

@@ -1,4 +1,4 @@
-// A1, A2, A8, A9: the jobs ApplicationStatic hands to PCBA.Logic, on document rows and files the tests make.
+// The jobs ApplicationStatic hands to PCBA.Logic, on document rows and files the tests make.
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
