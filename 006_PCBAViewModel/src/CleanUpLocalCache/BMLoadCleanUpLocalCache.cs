@@ -84,8 +84,8 @@ namespace PCBA.ViewModel.CleanUpLocalCache {
                     vmRegisterFolder.IAmVisible = false;
                     vmRegisterFolder.IsExpanded = true;
                     // Make sure all are Registred
-                    foreach (VMDeleteItem boxChild in vmRegisterFolder.Children) {
-                        VMDeleteFolder child = boxChild as VMDeleteFolder;
+                    foreach (VMDeleteItem item in vmRegisterFolder.Children) {
+                        VMDeleteFolder child = item as VMDeleteFolder;
                         if (child != null) {
                             CheckIfIsRegistered(child);
                         }
@@ -103,8 +103,8 @@ namespace PCBA.ViewModel.CleanUpLocalCache {
                     vmCheckedOutFolder.IAmVisible = false;
                     vmCheckedOutFolder.IsExpanded = true;
                     // Make sure are checked in
-                    foreach (VMDeleteItem boxChild in vmCheckedOutFolder.Children) {
-                        VMDeleteFolder child = boxChild as VMDeleteFolder;
+                    foreach (VMDeleteItem item in vmCheckedOutFolder.Children) {
+                        VMDeleteFolder child = item as VMDeleteFolder;
                         if (child != null) {
                             CheckIfCheckedOutToMe(child);
                         }

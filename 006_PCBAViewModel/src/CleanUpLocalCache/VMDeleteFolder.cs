@@ -46,15 +46,15 @@ namespace PCBA.ViewModel.CleanUpLocalCache {
             if (Directory.Exists(FullPath)) {
                 string[] directories = Directory.GetDirectories(FullPath);
                 foreach (string dir in directories) {
-                    VMDeleteFolder boxChild = new VMDeleteFolder(dir);
-                    boxChild.IWasUnChecked += ChildWasUnChecked;
-                    Children.Add(boxChild);
+                    VMDeleteFolder childFolder = new VMDeleteFolder(dir);
+                    childFolder.IWasUnChecked += ChildWasUnChecked;
+                    Children.Add(childFolder);
                 }
                 string[] files = Directory.GetFiles(FullPath);
                 foreach (string file in files) {
-                    VMDeleteFile boxChild = new VMDeleteFile(file);
-                    boxChild.IWasUnChecked += ChildWasUnChecked;
-                    Children.Add(boxChild);
+                    VMDeleteFile childFile = new VMDeleteFile(file);
+                    childFile.IWasUnChecked += ChildWasUnChecked;
+                    Children.Add(childFile);
                 }
             }
         } // LoadChildren
