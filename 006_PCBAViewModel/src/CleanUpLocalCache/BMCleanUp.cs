@@ -50,7 +50,7 @@ namespace PCBA.ViewModel.CleanUpLocalCache {
 
             int progress = 1;
             foreach (VMDeleteItem di in vm.Items) {
-                if (backgroundProcessing != null && backgroundProcessing != null)
+                if (backgroundProcessing != null)
                     backgroundProcessing.UpdateMainProgressBar(progress);
                 ProcessThisItem(di);
                 progress++;
