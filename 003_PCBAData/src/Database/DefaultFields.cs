@@ -45,20 +45,20 @@ namespace PCBA.Data.Database
                     {
                         while (!sr.EndOfStream)
                         {
-                            string document = sr.ReadLine().Replace('\t', ' ');
-                            document = document.Trim().ToUpper();
-                            if (!string.IsNullOrEmpty(document) && !string.IsNullOrWhiteSpace(document))
+                            string line = sr.ReadLine().Replace('\t', ' ');
+                            line = line.Trim().ToUpper();
+                            if (!string.IsNullOrEmpty(line) && !string.IsNullOrWhiteSpace(line))
                             {
-                                if (document.StartsWith("NAME_FIELD_"))
+                                if (line.StartsWith("NAME_FIELD_"))
                                 {
-                                    List<string> tempParts = document.Split('"').ToList();
+                                    List<string> tempParts = line.Split('"').ToList();
                                     if (tempParts.Count > 1)
                                     {
-                                        string tempDoc = tempParts[1].Trim();
-                                        if (!string.IsNullOrEmpty(tempDoc) && !string.IsNullOrWhiteSpace(tempDoc) &&
-                                            !_defaultDocumentFields.Contains(tempDoc, StringComparer.OrdinalIgnoreCase))
+                                        string fieldName = tempParts[1].Trim();
+                                        if (!string.IsNullOrEmpty(fieldName) && !string.IsNullOrWhiteSpace(fieldName) &&
+                                            !_defaultDocumentFields.Contains(fieldName, StringComparer.OrdinalIgnoreCase))
                                         {
-                                            _defaultDocumentFields.Add(tempDoc);
+                                            _defaultDocumentFields.Add(fieldName);
                                         }
                                     }
                                 }
