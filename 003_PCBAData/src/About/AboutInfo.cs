@@ -38,7 +38,7 @@ namespace PCBA.Data.About
         {
             get
             {
-                return global::PCBA.Data.Options.GlobalOptions.Instance;
+                return GlobalOptions.Instance;
             }
         }
 
@@ -182,12 +182,12 @@ namespace PCBA.Data.About
                 MainScripts.Add(new Script("OnOkRev.LST", scriptsFolder, "OnOkRev.LST"));
             }
 
-            if (global::System.IO.File.Exists(Constants.OnAssociateLegacyDocumentFullFileName))
+            if (File.Exists(Constants.OnAssociateLegacyDocumentFullFileName))
             {
                 CustomScripts.Add(new Script("OnAssociateLegacyDocument.LST", Constants.CustomScriptFolder, "OnAssociateLegacyDocument.LST"));
             }
 
-            if (global::System.IO.File.Exists(Constants.OnAddPcbaAttachmentFullFileName))
+            if (File.Exists(Constants.OnAddPcbaAttachmentFullFileName))
             {
                 CustomScripts.Add(new Script("OnAddMWElectricalAttachment.LST", Constants.CustomScriptFolder, "OnAddMWElectricalAttachment.LST"));
             }
