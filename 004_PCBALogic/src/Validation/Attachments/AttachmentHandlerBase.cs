@@ -31,15 +31,15 @@ namespace PCBA.Logic.Validation.Attachments
         {
             if(!AttachmentExists(request))
             {
-                string siChiameMi = GetFileName(request);
+                string fileName = GetFileName(request);
                 request.ErrorCount += 1;
                 if(request.ErrorMessage == "")
                 {
-                    request.ErrorMessage = siChiameMi;
+                    request.ErrorMessage = fileName;
                 }
                 else
                 {
-                    request.ErrorMessage = request.ErrorMessage + Environment.NewLine + siChiameMi;
+                    request.ErrorMessage = request.ErrorMessage + Environment.NewLine + fileName;
                 }
             }
             base.Handle(request);
