@@ -67,7 +67,7 @@ namespace PCBA.Logic.Validation.Projects
                                 bool allGood = true;
                                 for(int i = 0; i < remainder.Length; i++)
                                 {
-                                    if (!int.TryParse(remainder.Substring(i, 1), out int foo)) {
+                                    if (!int.TryParse(remainder.Substring(i, 1), out _)) {
                                         allGood = false;
                                         break;
                                     }
