@@ -554,18 +554,18 @@ namespace PCBA.Logic.Utility
                         System.Text.StringBuilder delFiles = new System.Text.StringBuilder("");
                         foreach (string f in existingFiles)
                         {
-                            bool retVal1 = true;
+                            bool deleted = true;
                             try
                             {
                                 System.IO.File.Delete(f);
                             }
                             catch (Exception ex)
                             {
-                                retVal1 = false;
+                                deleted = false;
                                 Log.WriteError(ex, $"Unable to delete existing file: {f}", "Logic.Utility.Files", System.Reflection.MethodBase.GetCurrentMethod().Name);
                             }
-                            if (retVal1 && System.IO.File.Exists(f)) retVal1 = false;
-                            if (!retVal1)
+                            if (deleted && System.IO.File.Exists(f)) deleted = false;
+                            if (!deleted)
                             {
                                 // no error message because this is been logged already.
                                 retVal = false;
@@ -651,11 +651,11 @@ namespace PCBA.Logic.Utility
 
                 using (ZipArchive archive = System.IO.Compression.ZipFile.OpenRead(zipFileName))
                 {
-                    foreach (ZipArchiveEntry en in archive.Entries)
+                    foreach (ZipArchiveEntry entry in archive.Entries)
                     {
-                        string x = en.FullName;
-                        if (!x.EndsWith("/"))
-                            files.Add(System.IO.Path.Combine(destinationFolder.ToUpper(), x.Replace("/", "\\").ToUpper()));
+                        string entryName = entry.FullName;
+                        if (!entryName.EndsWith("/"))
+                            files.Add(System.IO.Path.Combine(destinationFolder.ToUpper(), entryName.Replace("/", "\\").ToUpper()));
                     }
                 }
             }
