@@ -53,13 +53,13 @@ namespace PCBA.Logic.Utility
             if (retVal)
             {
                 // Now find the Doc_Uid in PM Data to use as a reference for the new zip file.
-                string retVal1 = DBConnection.GetValue("SELECT " + SharedCode.Localizer.UidField + " FROM " + SharedCode.Localizer.DocTable +
+                string uidValue = DBConnection.GetValue("SELECT " + SharedCode.Localizer.UidField + " FROM " + SharedCode.Localizer.DocTable +
                                         " WHERE " + SharedCode.Localizer.FileDirectoryField + " + " + SharedCode.Localizer.FileNameField +
                                         " = '" + fullFileName.Replace("'", "''") +
                                         "' ORDER BY " + SharedCode.Localizer.CreationDateField + " DESC");
-                if (!string.IsNullOrEmpty(retVal1) && !string.IsNullOrWhiteSpace(retVal1))
+                if (!string.IsNullOrEmpty(uidValue) && !string.IsNullOrWhiteSpace(uidValue))
                 {
-                    docUid = long.Parse(retVal1);
+                    docUid = long.Parse(uidValue);
                 }
                 else
                 {
