@@ -84,7 +84,7 @@ namespace PCBA.Logic.Utility
 
             bool ok = true;
 
-            var hasAttachments = new PCBA.Logic.Validation.Attachments.PcbaProjectAttachments(
+            var projectAttachments = new PCBA.Logic.Validation.Attachments.PcbaProjectAttachments(
                 new PCBA.Data.PCBA.PCBAProject(docUid), 
                     checkForCurrentRev);
 
@@ -93,10 +93,10 @@ namespace PCBA.Logic.Utility
                 var validator = new PCBA.Logic.Validation.Attachments.PcbaProjectAttachmentsValidator(reqAttach);
                 string eMsg2 = "";
 
-                if(!validator.ValidationOk(hasAttachments, out eMsg2))
+                if(!validator.ValidationOk(projectAttachments, out eMsg2))
                 {
                     Log.WriteDebug(string.Format("Attachment validation failed for {0} on document {1}: missing attachment: {2}",
-                        reqAttach.DocExt, docUid, hasAttachments.ErrorMessage), "Logic.Utility.Database", MethodBase.GetCurrentMethod().Name);
+                        reqAttach.DocExt, docUid, projectAttachments.ErrorMessage), "Logic.Utility.Database", MethodBase.GetCurrentMethod().Name);
                     
                     ok = false;
                 }
@@ -104,7 +104,7 @@ namespace PCBA.Logic.Utility
 
             if(!ok)
             {
-                eMsg = hasAttachments.ErrorMessage;
+                eMsg = projectAttachments.ErrorMessage;
             }
 
             Log.TraceEnd("Logic.Utility.Database", MethodBase.GetCurrentMethod().Name, ok, docUid, checkForCurrentRev);
