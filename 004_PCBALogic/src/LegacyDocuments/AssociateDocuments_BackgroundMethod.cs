@@ -58,7 +58,7 @@ namespace PCBA.Logic.LegacyDocuments
             int i = 1;
             foreach( var docItem in DocumentsToAssociate )
             {
-                var id = docItem.Key;
+                var field = docItem.Key;
                 var fileName = docItem.Value;
                 if( backgroundProcessing != null )
                 {
@@ -67,7 +67,7 @@ namespace PCBA.Logic.LegacyDocuments
 
                 try
                 {
-                    AssociateThisDocument( PcbaProjectUid, fileName, id, backgroundProcessing );
+                    AssociateThisDocument( PcbaProjectUid, fileName, field, backgroundProcessing );
                 }
                 catch( Exception ex )
                 {
