@@ -23,11 +23,11 @@ namespace PCBA.Logic
                     string[] parts = tokenStr.Split(new[] { "%>" }, System.StringSplitOptions.RemoveEmptyEntries);
                     if(parts.Length > 0)
                     {
-                        string temp = parts[0];
-                        if(!allVars.Contains(temp))
+                        string variable = parts[0];
+                        if(!allVars.Contains(variable))
                         {
-                            Log.WriteDebug($"Adding variable: {temp}", typeof(Variables).FullName, MethodBase.GetCurrentMethod().Name);
-                            allVars.Add(temp);
+                            Log.WriteDebug($"Adding variable: {variable}", typeof(Variables).FullName, MethodBase.GetCurrentMethod().Name);
+                            allVars.Add(variable);
                         }
                     }
                 }
@@ -43,10 +43,10 @@ namespace PCBA.Logic
             List<string> vars = GetVariables(origString);
             if(vars.Count > 0)
             {
-                foreach(string var in vars)
+                foreach(string variable in vars)
                 {
-                    string attrValue = DBConnection.GetDocumentValue(docUid, var);
-                    returnVal = returnVal.Replace($"<%{var}%>", attrValue);
+                    string attrValue = DBConnection.GetDocumentValue(docUid, variable);
+                    returnVal = returnVal.Replace($"<%{variable}%>", attrValue);
                 }
             }
             Log.TraceEnd(typeof(Variables).FullName, MethodBase.GetCurrentMethod().Name, origString, docUid.ToString(), returnVal);
